@@ -250,7 +250,7 @@ public class DownloadController : MonoBehaviour
 
 			// package name and archive path must resolve inside the content folder
 			if(!IsInsideFolder(downloadPath, package.packageName) || !IsInsideFolder(downloadPath, package.packagePath)) {
-				packagesLoaded++;
+				setBehavioursToTargetModels(null, package);
 				Debug.LogError ("Invalid package location: " + package.packageName + " / " + package.packagePath);
 				continue;
 			}
@@ -309,7 +309,7 @@ public class DownloadController : MonoBehaviour
 			else {
 				// Counted as loaded even on failure so the completion check can still reach
 				// packagesToLoad.
-				packagesLoaded++;
+				setBehavioursToTargetModels(null, package);
 				Debug.LogError ("Downloading UnityPackage failed: " + www.error);
 			}
 

@@ -1,0 +1,7 @@
+namespace de.ixvabex.mobile.application
+{
+	public interface IApplicationModel
+	{
+		void Reset();
+	}
+}

@@ -1,0 +1,6 @@
+namespace de.ixvabex.mobile.application
+{
+	public interface IInput
+	{
+	}
+}
