@@ -49,7 +49,7 @@ public class ContentTests : IDisposable
 	[Fact]
 	public void BadPackagesAreSkippedAndTheRestLoaded()
 	{
-		server.List(("../x", "x.zip", "x:Movie"), ("noset", "noset.zip", "noset:Movie"), ("good", "good.zip", "good:Movie"));
+		server.List(("../x", "x.zip"), ("noset", "noset.zip"), ("good", "good.zip"));
 		server.Archive("noset.zip", "../evil.txt", "media/noset.mp4");
 		server.Archive("good.zip", "good.xml", "media/good.mp4");
 		Assert.True(TestScene.Run(server.url));
@@ -65,7 +65,7 @@ public class ContentTests : IDisposable
 	[Fact]
 	public void FailedLastDownloadStillBuildsTheOthers()
 	{
-		server.List(("good", "good.zip", "good:Movie"), ("gone", "gone.zip", "gone:Movie"));
+		server.List(("good", "good.zip"), ("gone", "gone.zip"));
 		server.Archive("good.zip", "good.xml", "media/good.mp4");
 		Assert.True(TestScene.Run(server.url));
 		Assert.Contains("Downloading UnityPackage failed: 404", TestScene.log.ToString());

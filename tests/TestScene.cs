@@ -5,7 +5,7 @@ using System.IO.Compression;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
-using System.Text;
+using System.Text.Json;
 using System.Threading.Tasks;
 using de.ixvabex.mobile.application.controller;
 using UnityEngine;
@@ -67,12 +67,18 @@ sealed class ContentServer : IDisposable
 		}
 	}
 
-	/// <summary>Lists packages (name, archive path, targets as "name:type").</summary>
-	public void List(params (string name, string path, string targets)[] packages)
+	/// <summary>Lists packages (name, archive path), each with one "Movie" target of its own name.</summary>
+	public void List(params (string name, string path)[] packages)
 	{
-		files["api/packages"] = Encoding.UTF8.GetBytes("{\"packages\":[" + string.Join(",", packages.Select(p =>
-			"{\"packageName\":\"" + p.name + "\",\"packagePath\":\"" + p.path + "\",\"targets\":[" + string.Join(",", p.targets.Split(' ').Select(t =>
-				"{\"targetName\":\"" + t.Split(':')[0] + "\",\"targetType\":\"" + t.Split(':')[1] + "\",\"targetPath\":\"" + t.Split(':')[0] + ".mp4\",\"targetLink\":\"\",\"scaleX\":\"1\",\"scaleY\":\"1\",\"positionX\":\"0\",\"positionY\":\"0\",\"positionZ\":\"0\"}")) + "]}")) + "]}");
+		files["api/packages"] = JsonSerializer.SerializeToUtf8Bytes(new
+		{
+			packages = packages.Select(p => new
+			{
+				packageName = p.name,
+				packagePath = p.path,
+				targets = new[] { new { targetName = p.name, targetType = "Movie", targetPath = p.name + ".mp4", targetLink = "", scaleX = "1", scaleY = "1", positionX = "0", positionY = "0", positionZ = "0" } }
+			})
+		});
 	}
 
 	public void Archive(string path, params string[] entries)
