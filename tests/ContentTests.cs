@@ -37,6 +37,25 @@ public class ContentTests : IDisposable
 	}
 
 	[Fact]
+	public void OfflineAtFirstStartAsksAgainOnResume()
+	{
+		byte[] list = server.files["api/packages"];
+		server.files.Remove("api/packages");
+		Assert.False(TestScene.Run(server.url, 1));
+		server.files["api/packages"] = list;
+		Engine.Send("OnApplicationPause", false);
+		Assert.True(TestScene.FadesOut());
+		Assert.NotNull(GameObject.Find("poster_Movie"));
+	}
+
+	[Fact]
+	public void EmptyPackageListStillFadesOut()
+	{
+		server.List();
+		Assert.True(TestScene.Run(server.url));
+	}
+
+	[Fact]
 	public void MissingPackagesAreDownloadedExtractedAndLoaded()
 	{
 		TestScene.Run(server.url);

@@ -125,17 +125,17 @@ static class TestScene
 	}
 
 	/// <summary>Starts the download controller and runs until the preloader fades out.</summary>
-	public static bool Run(string baseUrl)
+	public static bool Run(string baseUrl, int seconds = 10)
 	{
 		preloader = new GameObject("Preloader").AddComponent<Animator>();
 		preloaderText = new GameObject("PreloaderText").AddComponent<Text>();
 		new GameObject("DownloadController").AddComponent<DownloadController>().baseUrl = baseUrl;
-		return FadesOut();
+		return FadesOut(seconds);
 	}
 
-	public static bool FadesOut()
+	public static bool FadesOut(int seconds = 10)
 	{
 		preloader.state = null;
-		return Engine.RunUntil(() => preloader.state == "FadeOutStart", 10);
+		return Engine.RunUntil(() => preloader.state == "FadeOutStart", seconds);
 	}
 }

@@ -124,10 +124,14 @@ public class DownloadController : MonoBehaviour
 		yield return www;
 
 		// On a network error the packages.json from an earlier run is used; if none was ever
-		// saved, the read in downloadPackages throws.
+		// saved, the pass ends here and the next resume calls the api again.
 		if (www.error != null)
 		{
 			Debug.LogError("Error calling the api. Using offline mode.");
+			if (!File.Exists(downloadPath + "/packages.json")) {
+				isDownloading = false;
+				yield break;
+			}
 			downloadPackages();
 			yield break;
 		}
@@ -200,6 +204,10 @@ public class DownloadController : MonoBehaviour
 
 		StartCoroutine(downloadMissingPackages());
 
+		// With no packages listed none reports, so the game objects are generated here.
+		if (packagesToLoad == 0) {
+			StartCoroutine(generateGameObjects());
+		}
 	}
 
 	/// <summary>
@@ -311,6 +319,7 @@ public class DownloadController : MonoBehaviour
 				// packagesToLoad.
 				setBehavioursToTargetModels(null, package);
 				Debug.LogError ("Downloading UnityPackage failed: " + www.error);
+				www.Dispose();
 			}
 
 		}
