@@ -21,7 +21,7 @@ public class TrackableEventHandler : MonoBehaviour, ITrackableEventHandler
 
 
 
-    #region UNTIY_MONOBEHAVIOUR_METHODS
+    #region UNITY_MONOBEHAVIOUR_METHODS
     
     void Start()
     {
@@ -58,7 +58,7 @@ public class TrackableEventHandler : MonoBehaviour, ITrackableEventHandler
         }
 	}
 	
-    #endregion // UNTIY_MONOBEHAVIOUR_METHODS
+    #endregion // UNITY_MONOBEHAVIOUR_METHODS
 
 
 
