@@ -40,16 +40,16 @@ public class DownloadController : MonoBehaviour
 	}
 
 	/// <summary>
-	/// Only resuming (tf false) triggers a refresh, and not while a download pass is still running,
+	/// Only resuming (pauseStatus false) triggers a refresh, and not while a download pass is still running,
 	/// since checkApi resets the counters and package list mid-download.
 	/// </summary>
-	void OnApplicationPause(bool tf)
+	void OnApplicationPause(bool pauseStatus)
 	{
-		Debug.Log("OnApplicationPause: " + tf);
+		Debug.Log("OnApplicationPause: " + pauseStatus);
 
 		// wenn app aufgeweckt wird, nachschauen ob neue targets vorliegen
 		// nur bei neueinstieg! falls noch im Download, nicht unterbrechen
-		if (!tf && !isDownloading) {
+		if (!pauseStatus && !isDownloading) {
 			StartCoroutine (checkApi ());
 		}
 	}
@@ -216,8 +216,8 @@ public class DownloadController : MonoBehaviour
 	/// </summary>
 	private void removeUnusedPackages() {
 		
-		DirectoryInfo directorInfo = new DirectoryInfo(downloadPath);
-		DirectoryInfo[] subDirectories = directorInfo.GetDirectories();
+		DirectoryInfo directoryInfo = new DirectoryInfo(downloadPath);
+		DirectoryInfo[] subDirectories = directoryInfo.GetDirectories();
 		
 		foreach(DirectoryInfo dir in subDirectories) {
 			
@@ -348,29 +348,29 @@ public class DownloadController : MonoBehaviour
 	private void LoadDataSet(PackageModel package)
 	{
 
-		bool validityTest = false;
+		bool loadFailed = false;
 
 		if (!DataSet.Exists(downloadPath + "/" + package.packageName + "/" + package.packageName + ".xml", DataSet.StorageType.STORAGE_ABSOLUTE))
 		{
 			Debug.LogError("Data set " + downloadPath + "/" + package.packageName + "/" + package.packageName + ".xml does not exist.");
-			validityTest = true;
+			loadFailed = true;
 		}
 
 		ImageTracker imageTracker = null;
 		DataSet dataSet = null;
 	
-		if(!validityTest) {
+		if(!loadFailed) {
 			imageTracker = TrackerManager.Instance.GetTracker<ImageTracker>();
 			dataSet = imageTracker.CreateDataSet();
 		}
 
-		if (!validityTest && !dataSet.Load(downloadPath + "/" + package.packageName + "/" + package.packageName + ".xml", DataSet.StorageType.STORAGE_ABSOLUTE))
+		if (!loadFailed && !dataSet.Load(downloadPath + "/" + package.packageName + "/" + package.packageName + ".xml", DataSet.StorageType.STORAGE_ABSOLUTE))
 		{
 			Debug.LogError("Failed to load data set " + downloadPath + "/" + package.packageName + "/" + package.packageName + ".xml.");
-			validityTest = true;
+			loadFailed = true;
 		}
 
-		if (!validityTest)
+		if (!loadFailed)
 		{
 			imageTracker.ActivateDataSet(dataSet);
 		}
@@ -430,8 +430,8 @@ public class DownloadController : MonoBehaviour
 
 				go.name = behaviour.TrackableName;
 				go.tag = "TrackerGameObject";
-				var test = behaviour.GetSize();
-				float aspectRatio =  test.y / test.x;
+				var size = behaviour.GetSize();
+				float aspectRatio =  size.y / size.x;
 
 				GameObject plane = GameObject.CreatePrimitive(PrimitiveType.Plane);
 
