@@ -36,8 +36,7 @@ namespace de.ixvabex.mobile.application
 
 		protected void OnGUI()
 		{
-			ScreenState screenState = state;
-			if (screenState != ScreenState.IDLE)
+			if (state != ScreenState.IDLE)
 			{
 				return;
 			}

@@ -123,7 +123,7 @@ public class TrackableEventHandler : MonoBehaviour, ITrackableEventHandler
 		{
 			AndroidJavaClass pluginClass = new AndroidJavaClass("de.ixvabex.ixvabex.plugin.Tracker");
 			AndroidJavaObject pluginInstance = pluginClass.CallStatic<AndroidJavaObject>("instance");
-			string result = pluginInstance.Call<string>("trackEvent", category, action, label);
+			pluginInstance.Call<string>("trackEvent", category, action, label);
 		}
 
 

@@ -165,27 +165,27 @@ public class DownloadController : MonoBehaviour
 			packageList.Add(package);
 
 			// package
-			package.packageName = (string) jsonNode["packages"][i]["packageName"];
-			package.packagePath = (string) jsonNode["packages"][i]["packagePath"];
+			package.packageName = jsonNode["packages"][i]["packageName"];
+			package.packagePath = jsonNode["packages"][i]["packagePath"];
 			
 			for(int j = 0; j < jsonNode["packages"][i]["targets"].Count; j++) {
 
 				TargetModel target = new TargetModel();
 				target.package = package;
 
-				target.targetName = (string) jsonNode["packages"][i]["targets"][j]["targetName"];
-				target.targetPath = (string) jsonNode["packages"][i]["targets"][j]["targetPath"];
-				target.targetType = (string) jsonNode["packages"][i]["targets"][j]["targetType"];
-				target.targetLink = (string) jsonNode["packages"][i]["targets"][j]["targetLink"];
+				target.targetName = jsonNode["packages"][i]["targets"][j]["targetName"];
+				target.targetPath = jsonNode["packages"][i]["targets"][j]["targetPath"];
+				target.targetType = jsonNode["packages"][i]["targets"][j]["targetType"];
+				target.targetLink = jsonNode["packages"][i]["targets"][j]["targetLink"];
 
 				// Invariant culture so "1.5" parses the same on devices whose locale uses a
 				// decimal comma.
-				target.scaleX = float.Parse((string) jsonNode["packages"][i]["targets"][j]["scaleX"], CultureInfo.InvariantCulture.NumberFormat);
-				target.scaleY = float.Parse((string) jsonNode["packages"][i]["targets"][j]["scaleY"], CultureInfo.InvariantCulture.NumberFormat);
+				target.scaleX = float.Parse(jsonNode["packages"][i]["targets"][j]["scaleX"], CultureInfo.InvariantCulture.NumberFormat);
+				target.scaleY = float.Parse(jsonNode["packages"][i]["targets"][j]["scaleY"], CultureInfo.InvariantCulture.NumberFormat);
 
-				target.positionX = float.Parse((string) jsonNode["packages"][i]["targets"][j]["positionX"], CultureInfo.InvariantCulture.NumberFormat);
-				target.positionY = float.Parse((string) jsonNode["packages"][i]["targets"][j]["positionY"], CultureInfo.InvariantCulture.NumberFormat);
-				target.positionZ = float.Parse((string) jsonNode["packages"][i]["targets"][j]["positionZ"], CultureInfo.InvariantCulture.NumberFormat);
+				target.positionX = float.Parse(jsonNode["packages"][i]["targets"][j]["positionX"], CultureInfo.InvariantCulture.NumberFormat);
+				target.positionY = float.Parse(jsonNode["packages"][i]["targets"][j]["positionY"], CultureInfo.InvariantCulture.NumberFormat);
+				target.positionZ = float.Parse(jsonNode["packages"][i]["targets"][j]["positionZ"], CultureInfo.InvariantCulture.NumberFormat);
 				
 				package.targetList.Add(target);
 			}
@@ -295,8 +295,7 @@ public class DownloadController : MonoBehaviour
 				Directory.CreateDirectory(downloadPath + "/" + package.packageName);
 
 				// extract archive file to package directory
-				Ionic.Zip.ZipFile zipFile = Ionic.Zip.ZipFile.Read(downloadPath + "/" + package.packagePath);
-				using (zipFile) {
+				using (Ionic.Zip.ZipFile zipFile = Ionic.Zip.ZipFile.Read(downloadPath + "/" + package.packagePath)) {
 					foreach(Ionic.Zip.ZipEntry e in zipFile) {
 						// Entries whose paths resolve outside the package folder are skipped
 						// rather than extracted.
